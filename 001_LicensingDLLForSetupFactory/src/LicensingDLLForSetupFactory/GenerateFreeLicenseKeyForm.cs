@@ -47,6 +47,11 @@ namespace LicensingDLLForSetupFactory
         Button LicenseKeyCopy;
         Button CloseBtn;
 
+        public GenerateFreeLicenseKeyForm()
+        {
+            InitializeComponent();
+        }
+
         private void Button1_Click(object sender, EventArgs e)
         {
            
@@ -320,7 +325,7 @@ namespace LicensingDLLForSetupFactory
 
                 EncryptAndDecrypt.Encrypt("False");
 
-                EncryptAndDecrypt.Decrypt((string)Microsoft.Win32.Registry.GetValue("HKEY_CURRENT_USER\\Software\\BraroVel\\LicenseSettings", "GotALicenseAlready??", "false"));
+                string40 = EncryptAndDecrypt.Decrypt(System.Convert.ToString(Microsoft.Win32.Registry.GetValue("HKEY_CURRENT_USER\\Software\\BraroVel\\LicenseSettings", "GotALicenseAlready??", "false")));
 
                 int FirstNullOrEmptyOrWhitespace;
                 int.TryParse(ViolationLimitTextbox.Text.ToString(), out FirstNullOrEmptyOrWhitespace);
@@ -379,7 +384,7 @@ namespace LicensingDLLForSetupFactory
 
                         LicenseKeyTextbox.Text = GenerateLicenseKey.CreateKey((YourNameIs1.Text), Iteration22);
 
-                        Microsoft.Win32.Registry.SetValue("HKEY_CURRENT_USER\\Software\\BraroVel\\LicenseSettings", "GotALicenseAlready??", string12);
+                        Microsoft.Win32.Registry.SetValue("HKEY_CURRENT_USER\\Software\\BraroVel\\LicenseSettings", "GotALicenseAlready??", string25);
 
 
                         StatusLabel.Text = "Generating your Free License Key... Done";

@@ -95,6 +95,10 @@ namespace LicensingDLLForSetupFactory.BraroVel1
         
         public void GenerateLicenseKey()
         {
+            using (GenerateFreeLicenseKeyForm generateFreeLicenseKeyForm = new GenerateFreeLicenseKeyForm())
+            {
+                generateFreeLicenseKeyForm.ShowDialog();
+            }
         }
     }
 }
