@@ -45,6 +45,7 @@ public class LicensingTests : IDisposable
         File.WriteAllText(DataFolder + "\\Surety.xml", "<surety />");
         new LicensingCode().ValidateLicenseKey("ABCDE-12345");
         Assert.False(Directory.Exists(DataFolder));
+        Assert.False(File.Exists(DataFolder + "\\Surety.xml"));
     }
 
     [Fact]
