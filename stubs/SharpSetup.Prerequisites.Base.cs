@@ -250,7 +250,7 @@ namespace SharpSetup.Prerequisites.Base
         /// <summary>The suggested locations of each provider of this type that runs now, in provider order.</summary>
         private IEnumerable<SuggestedFileLocation> Locations(ProviderType type)
         {
-            foreach (XmlElement provider in Providers().ToList())
+            foreach (XmlElement provider in Providers())
             {
                 if (provider.GetAttribute("type") != type.ToString().ToLowerInvariant() ||
                     (provider.GetAttribute("executeOn") == "build" && configuration.RunMode != PrerequisiteRunMode.Build))
