@@ -26,7 +26,6 @@ namespace SharpSetup.Prerequisites.Standard
         private string tmpFolder;
 
         public DotNetPrerequisite()
-            : base()
         {
             // These defaults match the DefaultValue attributes, so unchanged values are left out
             // of the serialized configuration.
@@ -36,19 +35,16 @@ namespace SharpSetup.Prerequisites.Standard
 
         private int lastProgress;
 
-        private class DescriptionAttributeEnumTypeConverter_DotNetVersion : DescriptionAttributeEnumTypeConverter<SharpSetup.Prerequisites.Standard.DotNetVersion>
+        private class DescriptionAttributeEnumTypeConverter_DotNetVersion : DescriptionAttributeEnumTypeConverter<DotNetVersion>
         {
-            public DescriptionAttributeEnumTypeConverter_DotNetVersion() { }
         }
 
-        private class DescriptionAttributeEnumTypeConverter_DotNetVersionFull : DescriptionAttributeEnumTypeConverter<SharpSetup.Prerequisites.Standard.DotNetVersionFull>
+        private class DescriptionAttributeEnumTypeConverter_DotNetVersionFull : DescriptionAttributeEnumTypeConverter<DotNetVersionFull>
         {
-            public DescriptionAttributeEnumTypeConverter_DotNetVersionFull() { }
         }
 
-        private class DescriptionAttributeEnumTypeConverter_RebootPolicy : DescriptionAttributeEnumTypeConverter<SharpSetup.Prerequisites.Standard.RebootPolicy>
+        private class DescriptionAttributeEnumTypeConverter_RebootPolicy : DescriptionAttributeEnumTypeConverter<RebootPolicy>
         {
-            public DescriptionAttributeEnumTypeConverter_RebootPolicy() { }
         }
 
         [Category("Check")]
